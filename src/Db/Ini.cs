@@ -11,10 +11,6 @@ namespace ZalneNex.Db
 {
 
     /// <summary>
-    /// 数据库来源.
-    /// </summary>
-    public enum DbType { Sql, OleAccess }
-    /// <summary>
     /// 数据库配置
     /// </summary>
     public class Ini
