@@ -25,6 +25,7 @@ namespace ZalneNex.Db
         public SqlConn()
         {
             m_dbSqlConn = new SqlConnection();
+            m_dbSqlConn.StateChange += new StateChangeEventHandler(m_dbSqlConn_StateChange);
         }
         private void m_dbSqlConn_StateChange(object sender, StateChangeEventArgs e)
         {
