@@ -22,7 +22,7 @@ namespace ZalneNex.MelbeTor
         private Control GetForm(Control ctrl)
         {
             if (ctrl.Parent is Form)
-                return ctrl;
+                return ctrl.Parent;
             else if (ctrl.Parent != null)
                 return GetForm(ctrl.Parent);
             return null;
