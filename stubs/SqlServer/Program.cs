@@ -405,59 +405,37 @@ namespace SqlServerStandIn
             Batch(sql, args, w, true);
         }
 
+        /// <summary>
+        /// Reads an nvarchar value, the only type that the library's parameters have.
+        /// </summary>
         static object ReadValue(byte[] msg, ref int p)
         {
-            byte type = msg[p++];
-            switch (type)
+            if (msg[p] != 0xE7)
+                throw new SqlError(8016, "Parameter type 0x" + msg[p].ToString("X2") + " is not supported by this stand-in.");
+            int max = BitConverter.ToUInt16(msg, p + 1);
+            p += 1 + 2 + 5;
+            if (max != 0xFFFF)
             {
-                case 0x26:  // INTN
-                case 0x68:  // BITN
-                case 0x6D:  // FLTN
-                    p++;
-                    int n = msg[p++];
-                    object value = null;
-                    if (type == 0x6D && n == 4)
-                        value = (double)BitConverter.ToSingle(msg, p);
-                    else if (type == 0x6D && n == 8)
-                        value = BitConverter.ToDouble(msg, p);
-                    else if (n == 1)
-                        value = msg[p];
-                    else if (n == 2)
-                        value = BitConverter.ToInt16(msg, p);
-                    else if (n == 4)
-                        value = BitConverter.ToInt32(msg, p);
-                    else if (n == 8)
-                        value = BitConverter.ToInt64(msg, p);
-                    p += n;
-                    return value;
-                case 0xE7:  // NVARCHAR
-                case 0xEF:  // NCHAR
-                    int max = BitConverter.ToUInt16(msg, p);
-                    p += 2 + 5;
-                    if (max != 0xFFFF)
-                    {
-                        int length = BitConverter.ToUInt16(msg, p);
-                        p += 2;
-                        if (length == 0xFFFF)
-                            return null;
-                        p += length;
-                        return Encoding.Unicode.GetString(msg, p - length, length);
-                    }
-                    // PLP: the total length, then chunks up to a zero-length one.
-                    bool isNull = BitConverter.ToUInt64(msg, p) == ulong.MaxValue;
-                    p += 8;
-                    if (isNull)
-                        return null;
-                    MemoryStream text = new MemoryStream();
-                    for (int chunk = BitConverter.ToInt32(msg, p); chunk != 0; chunk = BitConverter.ToInt32(msg, p))
-                    {
-                        text.Write(msg, p + 4, chunk);
-                        p += 4 + chunk;
-                    }
-                    p += 4;
-                    return Encoding.Unicode.GetString(text.ToArray());
+                int length = BitConverter.ToUInt16(msg, p);
+                p += 2;
+                if (length == 0xFFFF)
+                    return null;
+                p += length;
+                return Encoding.Unicode.GetString(msg, p - length, length);
             }
-            throw new SqlError(8016, "Parameter type 0x" + type.ToString("X2") + " is not supported by this stand-in.");
+            // nvarchar(max) as PLP: the total length, then chunks up to a zero-length one.
+            bool isNull = BitConverter.ToUInt64(msg, p) == ulong.MaxValue;
+            p += 8;
+            if (isNull)
+                return null;
+            MemoryStream text = new MemoryStream();
+            for (int chunk = BitConverter.ToInt32(msg, p); chunk != 0; chunk = BitConverter.ToInt32(msg, p))
+            {
+                text.Write(msg, p + 4, chunk);
+                p += 4 + chunk;
+            }
+            p += 4;
+            return Encoding.Unicode.GetString(text.ToArray());
         }
 
         /// <summary>
