@@ -454,9 +454,9 @@ namespace SqlServerStandIn
                 else if ((m = CreateRx.Match(rest)).Success)
                     Create(DbName(m));
                 else if ((m = BackupRx.Match(rest)).Success)
-                    Backup(DbName(m), m.Groups[2].Value.Replace("''", "'"));
+                    Backup(DbName(m), DiskPath(m));
                 else if ((m = RestoreRx.Match(rest)).Success)
-                    Restore(DbName(m), m.Groups[2].Value.Replace("''", "'"));
+                    Restore(DbName(m), DiskPath(m));
                 else if ((m = KillRx.Match(rest)).Success)
                     KillSession(int.Parse(m.Groups[1].Value));
                 else
@@ -482,10 +482,20 @@ namespace SqlServerStandIn
             return name.StartsWith("[") ? name.Substring(1, name.Length - 2).Replace("]]", "]") : name;
         }
 
-        void Use(string db, Tokens w)
+        static string DiskPath(Match m)
+        {
+            return m.Groups[2].Value.Replace("''", "'");
+        }
+
+        void MustExist(string db)
         {
             if (!m_server.Exists(db))
                 throw new SqlError(911, "Database '" + db + "' does not exist. Make sure that the name is entered correctly.");
+        }
+
+        void Use(string db, Tokens w)
+        {
+            MustExist(db);
             w.EnvChange(1, db, m_db);
             m_db = db;
             m_server.Moved(m_spid, db);
@@ -501,8 +511,7 @@ namespace SqlServerStandIn
 
         void Backup(string db, string disk)
         {
-            if (!m_server.Exists(db))
-                throw new SqlError(911, "Database '" + db + "' does not exist. Make sure that the name is entered correctly.");
+            MustExist(db);
             try
             {
                 File.Copy(m_server.PathOf(db), disk, true);
