@@ -160,8 +160,11 @@ public class SqlServerTests : IClassFixture<SqlServerFixture>
     {
         SqlConn sql = m_server.CreateAndOpen("shared");
         using (SqlConnection other = m_server.Connect("shared"))
+        using (SqlConnection master = m_server.Connect("master"))
         {
             Assert.Equal(1, Scalar(other, "select 1"));
+            // A session running a parallel query has one sysprocesses row per worker.
+            Scalar(master, "insert into sysprocesses select * from sysprocesses where dbid = (select dbid from sysdatabases where name = 'shared')");
             Assert.True(sql.KillRemoteConn());
             Assert.Throws<SqlException>(() => Scalar(other, "select 1"));
         }

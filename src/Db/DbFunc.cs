@@ -110,7 +110,8 @@ namespace ZalneNex.Db
                     return false;
                 }
             }
-            return true;
+            // Only a minus and a dot remain when no digit is there, as in "-" or "-.".
+            return strValue.Trim('-', '.').Length > 0;
         }
     }
 

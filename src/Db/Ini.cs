@@ -187,13 +187,13 @@ namespace ZalneNex.Db
                 DbParameter parameterKey, parameterValue;
                 if (m_dbType == DbType.Sql)
                 {
-                    parameterKey = new SqlParameter("@key",key);
-                    parameterValue = new SqlParameter("@value", value);
+                    parameterKey = new SqlParameter("@key", key ?? "");
+                    parameterValue = new SqlParameter("@value", (object)value ?? DBNull.Value);
                 }
                 else
                 {
-                    parameterKey = new OleDbParameter("@key", key);
-                    parameterValue = new OleDbParameter("@value", value);
+                    parameterKey = new OleDbParameter("@key", key ?? "");
+                    parameterValue = new OleDbParameter("@value", (object)value ?? DBNull.Value);
                 }
 
                 if (fAdd)

@@ -247,8 +247,8 @@ namespace ZalneNex.Db
 					// The reader must be closed before the same command and connection run KILL
 					// statements.
 					reader.Close();
-					// The spid list includes this connection's own session, since it is also bound
-					// to the target database.
+					// The spid list leaves out this connection's own session, which the use master
+					// before the SELECT has moved out of the target database.
 					foreach (short Spid in arrSpid)
 					{
 						Cmd.CommandText = "KILL " + Spid;
@@ -257,12 +257,12 @@ namespace ZalneNex.Db
 					//恢复
 					Cmd.CommandText = string.Format("use {0}",QuoteName(strDb));
 					Cmd.ExecuteNonQuery();
-					tran = Conn.BeginTransaction();
-					Cmd.Transaction = tran;
-					// The RESTORE runs inside the transaction started above; on an OleDbException
-					// it is rolled back, and the method returns false.
+					// The RESTORE runs before the transaction begins, since SQL Server refuses it
+					// inside one; on an OleDbException the method returns false.
 					Cmd.CommandText = string.Format("use master restore database {0} from disk='{1}'",QuoteName(strDb),QuoteLiteral(strPath));
 					Cmd.ExecuteNonQuery();
+					tran = Conn.BeginTransaction();
+					Cmd.Transaction = tran;
 					Cmd.CommandText = string.Format("use {0}", QuoteName(strDb));
 					Cmd.ExecuteNonQuery();
 					tran.Commit();
@@ -308,9 +308,9 @@ namespace ZalneNex.Db
 					{
 						Int16 spid = reader.GetInt16(0);
 						string net_library = reader.GetString(1).ToLower();
-						// Dictionary.Add throws on a duplicate spid; that ArgumentException is not
-						// an OleDbException, so it escapes this method.
-						dictUser.Add(spid, net_library);
+						// A session running a parallel query has one row per worker, so its spid
+						// can come more than once.
+						dictUser[spid] = net_library;
 					}
 					reader.Close();
 					foreach (System.Collections.Generic.KeyValuePair<Int16, string> pair in dictUser)
@@ -383,9 +383,11 @@ namespace ZalneNex.Db
 			{
 				try
 				{
-					// No transaction is attached here, unlike in ExecuteScale and ExecuteNonQuery,
-					// so this query runs outside Trans.
+					// The provider demands the pending transaction on every command, as in
+					// ExecuteScale and ExecuteNonQuery.
 					OleDbDataAdapter adapter = new OleDbDataAdapter(strSql, m_dbOleConn);
+					if (IsTrans)
+						adapter.SelectCommand.Transaction = Trans;
 					DataTable tbRet = new DataTable();
 					adapter.Fill(tbRet);
 					return tbRet;

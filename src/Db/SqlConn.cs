@@ -155,17 +155,18 @@ namespace ZalneNex.Db
                         cmd.CommandText = "KILL " + aSPID;
                         cmd.ExecuteNonQuery();
                     }
-                    // The use statement runs outside the transaction, which begins only afterward.
+                    // The use statement and the restore run outside the transaction, which begins
+                    // only afterward: SQL Server refuses a restore inside a transaction.
                     cmd.CommandText = "use " + QuoteName(m_strDbName);
                     cmd.ExecuteNonQuery();
-                    tr = Conn.BeginTransaction();
-                    cmd.Transaction = tr;
 
                     //RESTORE DATABASE
                     cmd.CommandText = String.Format("use master " +
                                 "restore database {0} " +
                                 "from disk='{1}'", QuoteName(m_strDbName), SqlLiteral(strPath));
                     cmd.ExecuteNonQuery();
+                    tr = Conn.BeginTransaction();
+                    cmd.Transaction = tr;
                     //连接到还原的数据库
                     cmd.CommandText = "use " + QuoteName(m_strDbName);
                     cmd.ExecuteNonQuery();
@@ -210,9 +211,9 @@ namespace ZalneNex.Db
                     {
                         short spid = odr.GetInt16(0);
                         string net_lib = odr.GetString(1).ToLower();
-                        // A spid is unique per row, so Add does not see duplicates from this
-                        // query.
-                        dicSPID.Add(spid, net_lib);
+                        // A session running a parallel query has one row per worker, so its spid
+                        // can come more than once.
+                        dicSPID[spid] = net_lib;
                     }
                     odr.Close();
                     Console.WriteLine(dicSPID.Count);

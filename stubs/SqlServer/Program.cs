@@ -395,10 +395,14 @@ namespace SqlServerStandIn
             for (int index = 0; p < msg.Length; index++)
             {
                 string parameter = Encoding.Unicode.GetString(msg, p + 1, msg[p] * 2);
+                // Status bit 2: the caller sent no value (SqlClient does so for a null Value).
+                bool notSupplied = (msg[p + 1 + msg[p] * 2] & 2) != 0;
                 p += 1 + msg[p] * 2 + 1;
                 object value = ReadValue(msg, ref p);
                 if (index == 0)
                     sql = (string)value;
+                else if (index > 1 && notSupplied)
+                    throw new SqlError(8178, "The parameterized query expects the parameter '" + parameter + "', which was not supplied.");
                 else if (index > 1)
                     args.Add(new SqliteParameter(parameter, value ?? DBNull.Value));
             }
@@ -509,8 +513,18 @@ namespace SqlServerStandIn
             m_server.Register(db);
         }
 
+        /// <summary>
+        /// SQL Server refuses BACKUP and RESTORE inside a user transaction.
+        /// </summary>
+        void NotInTransaction()
+        {
+            if (m_inTran)
+                throw new SqlError(3021, "Cannot perform a backup or restore operation within a transaction.");
+        }
+
         void Backup(string db, string disk)
         {
+            NotInTransaction();
             MustExist(db);
             try
             {
@@ -524,6 +538,7 @@ namespace SqlServerStandIn
 
         void Restore(string db, string disk)
         {
+            NotInTransaction();
             if (!File.Exists(disk))
                 throw new SqlError(3201, "Cannot open backup device '" + disk + "'. The file does not exist.");
             foreach (Session session in m_server.Sessions)
