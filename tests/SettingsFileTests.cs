@@ -51,6 +51,7 @@ public class SettingsFileTests
     {
         string path = TempPath("app.ini");
         Ini ini = new Ini(path);
+        Ini other = new Ini(TempPath("other.ini"));
         ini.IniWriteValue("Database", "Server", "127.0.0.1");
         ini.IniWriteValue("Window", "Title", "Main");
         ini.IniWriteInt(42, "Window", "Width");
@@ -63,6 +64,7 @@ public class SettingsFileTests
         Assert.Equal(12, ini.IniReadInt("Window", "Height"));
         Assert.Equal("", ini.IniReadValue("Window", "Missing"));
         Assert.Equal(0, ini.IniReadInt("Window", "Missing"));
+        Assert.Equal("", other.IniReadValue("Database", "Server"));
         File.Delete(path);
     }
 
@@ -79,7 +81,9 @@ public class SettingsFileTests
         Assert.True(Regs.DeleteItem(key, "Server"));
         Assert.False(Regs.IsItemExist(key, "Server"));
         Assert.False(Regs.DeleteItem(key, "Server"));
+        Regs.WriteItem(key + "\\Window", "Title", "Main");
         Assert.True(Regs.DeleteKey(key));
+        Assert.Null(Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + key));
         Assert.False(Regs.DeleteKey(key));
         Assert.False(Regs.ReadItem(key, "Server", ref value));
     }

@@ -56,7 +56,7 @@ namespace ZalneNex.Utility
                 info += "ID1:" + process.Id.ToString() + " ID2:" + current.Id + "   current model name " + current.MainModule.FileName;
                 //如果进程不是当前进程且进程的可执行文件完全匹配
                 if (process.Id != current.Id)
-                    if (Assembly.GetExecutingAssembly().Location.Replace("/", "") == current.MainModule.FileName)
+                    if (process.MainModule.FileName == current.MainModule.FileName)
                     {
                         //返回另一个实例
                         return process;

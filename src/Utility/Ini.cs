@@ -12,7 +12,7 @@ namespace ZalneNex.Utility
         /// lost.
         /// </summary>
         [DllImport("kernel32")]
-        private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+        private static extern int WritePrivateProfileString(string section, string key, string val, string filePath);
 
         [DllImport("kernel32")]
         private static extern int GetPrivateProfileInt(string section, string key, int defult, string filePath);
@@ -21,18 +21,16 @@ namespace ZalneNex.Utility
         private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
 
         //下面是Ini类实现
-        private static string path;
+        private string path;
         public Ini(string INIPath)
         {
-            // path is static, so every Ini instance uses the path given last, by this constructor
-            // or by Path.
             path = INIPath;
         }
 
         /// <summary>
         /// INI文件路径.
         /// </summary>
-        public static string Path
+        public string Path
         {
             get { return path; }
             set { path = value; }

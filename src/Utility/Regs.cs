@@ -21,13 +21,15 @@ namespace ZalneNex.Utility
             // backslash path.
             RegistryKey aimdir = software.CreateSubKey(strSubKey);
             aimdir.SetValue(strName, strValue);
+            aimdir.Close();
+            software.Close();
         }
         ///<summary>
         /// 判断单一注册表项是否存在.
         ///</summary>
         public static bool IsItemExist(string strSubKey, string strName)
         {
-            RegistryKey software = Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + strSubKey, true);
+            RegistryKey software = Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + strSubKey);
             if (software == null)
             {
                 return false;
@@ -49,7 +51,7 @@ namespace ZalneNex.Utility
         public static bool ReadItem(string strSubKey, string strName, ref string strValue)
         {
 
-            RegistryKey software = Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + strSubKey, true);
+            RegistryKey software = Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + strSubKey);
             if (software == null)
             {
                 return false;
@@ -83,10 +85,12 @@ namespace ZalneNex.Utility
             // DeleteValue would throw on a missing name, so absence is reported as false instead.
             if (software.GetValue(strName) == null)
             {
+                software.Close();
                 return false;
             }
 
             software.DeleteValue(strName);
+            software.Close();
 
             return true;
 
@@ -101,14 +105,16 @@ namespace ZalneNex.Utility
             {
                 return false;
             }
-            // DeleteSubKey throws if the key still has child keys, and this method does not catch
-            // that.
+            // DeleteSubKeyTree removes the key with all of its child keys.
             RegistryKey AimKey = software.OpenSubKey(strSubKey);
             if (AimKey == null)
             {
+                software.Close();
                 return false;
             }
-            software.DeleteSubKey(strSubKey);
+            AimKey.Close();
+            software.DeleteSubKeyTree(strSubKey);
+            software.Close();
             return true;
         }
         ///<summary>
@@ -152,7 +158,7 @@ namespace ZalneNex.Utility
 
             // Returns "" both when the key is missing and when the value is missing or not a
             // string.
-            RegistryKey software = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MICROSOFT\\WINDOWS\\CURRENTVERSION\\RUN", true);
+            RegistryKey software = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MICROSOFT\\WINDOWS\\CURRENTVERSION\\RUN");
             if (software == null)
             {
                 return "";

@@ -155,7 +155,7 @@ static char *read_value(const char *section, const char *key, const char *path)
     return value;
 }
 
-long WritePrivateProfileString(const char *section, const char *key, const char *value, const char *path)
+int WritePrivateProfileString(const char *section, const char *key, const char *value, const char *path)
 {
     Ini ini;
     int header, end, line, changed = 0, ok = 1;
