@@ -73,8 +73,8 @@ namespace ZalneNex
 
         public override string ToString()
         {
-            // A null Value of a reference type makes this throw NullReferenceException.
-            return m_value.ToString();
+            // A null Value of a reference type shows as an empty entry.
+            return m_value == null ? "" : m_value.ToString();
         }
     }
 

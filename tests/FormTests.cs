@@ -144,6 +144,11 @@ public class FormTests
             main.Send();
             Assert.Equal(1, later.Received);
             Assert.Equal(3, second.Received);
+
+            first.Close();
+            main.Send();
+            Assert.Equal(3, first.Received);
+            Assert.Equal(4, second.Received);
         }
     }
 

@@ -117,6 +117,8 @@ public class ValueHelperTests
         combo.Items.Add(new ItemKeyValue<int, string>(4, "Shanghai"));
         Assert.Equal("Beijing", combo.GetItemText(combo.Items[0]));
         Assert.Equal("Shanghai", combo.GetItemText(combo.Items[1]));
+        combo.Items.Add(new ItemKeyValue<int, string>(5, null));
+        Assert.Equal("", combo.GetItemText(combo.Items[2]));
 
         Panel panel = new Panel();
         TextBox box = new TextBox();

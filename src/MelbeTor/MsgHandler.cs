@@ -38,7 +38,10 @@ namespace ZalneNex.MelbeTor
                 {
                     IMsgClient client = fClient as IMsgClient;
                     if (client != null)
+                    {
                         m_server.Msg += new EventHandler(client.AcceptMsg);
+                        fClient.FormClosed += new FormClosedEventHandler(Client_FormClosed);
+                    }
                 }
             }
         }
