@@ -27,6 +27,14 @@ static char *trim(char *text)
     return text;
 }
 
+static void insert(Ini *ini, int at, char *line)
+{
+    ini->lines = realloc(ini->lines, (ini->count + 1) * sizeof(char *));
+    memmove(ini->lines + at + 1, ini->lines + at, (ini->count - at) * sizeof(char *));
+    ini->lines[at] = line;
+    ini->count++;
+}
+
 static void load(Ini *ini, const char *path)
 {
     FILE *file = fopen(path, "rb");
@@ -50,8 +58,7 @@ static void load(Ini *ini, const char *path)
             *next++ = '\0';
         if (*line && line[strlen(line) - 1] == '\r')
             line[strlen(line) - 1] = '\0';
-        ini->lines = realloc(ini->lines, (ini->count + 1) * sizeof(char *));
-        ini->lines[ini->count++] = strdup(line);
+        insert(ini, ini->count, strdup(line));
     }
     free(text);
 }
@@ -73,14 +80,6 @@ static void release(Ini *ini)
     for (i = 0; i < ini->count; i++)
         free(ini->lines[i]);
     free(ini->lines);
-}
-
-static void insert(Ini *ini, int at, char *line)
-{
-    ini->lines = realloc(ini->lines, (ini->count + 1) * sizeof(char *));
-    memmove(ini->lines + at + 1, ini->lines + at, (ini->count - at) * sizeof(char *));
-    ini->lines[at] = line;
-    ini->count++;
 }
 
 static void erase(Ini *ini, int from, int to)
