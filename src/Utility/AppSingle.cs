@@ -12,14 +12,13 @@ namespace ZalneNex.Utility
     /// </summary>
     public class AppSingle
     {
-        const int WS_SHOWNORMAL = 1;
-        const int WS_MAXIMIZE = 3;
-        const int WS_MINIMIZE = 6;
+        const int SW_SHOWNORMAL = 1;
+        const int SW_MAXIMIZE = 3;
+        const int SW_MINIMIZE = 6;
         public const int AW_BLEND = 0x00080000;
 
         static string m_strWndName = "";
         static Process m_instance;
-        static Mutex mutex;
 
         [DllImport("User32.dll")]
         private static extern bool ShowWindowAsync(IntPtr hWnd, int cmdShow);
@@ -41,19 +40,13 @@ namespace ZalneNex.Utility
             Process current = Process.GetCurrentProcess();
             Process[] processes = Process.GetProcessesByName(current.ProcessName);
             //遍历与当前进程名称相同的进程列表
-            string info = "new start-----------------\n";
-            info += "process name: " + current.ProcessName + "\n";
-
             Console.WriteLine("new start-----------------");
             Console.WriteLine("process name: " + current.ProcessName);
             foreach (Process process in processes)
             {
 
                 Console.WriteLine("location:" + Assembly.GetExecutingAssembly().Location);
-
-                info += "location:" + Assembly.GetExecutingAssembly().Location + "\n";
                 Console.WriteLine("ID1:" + process.Id.ToString() + " ID2:" + current.Id + "   current model name " + current.MainModule.FileName);
-                info += "ID1:" + process.Id.ToString() + " ID2:" + current.Id + "   current model name " + current.MainModule.FileName;
                 //如果进程不是当前进程且进程的可执行文件完全匹配
                 if (process.Id != current.Id)
                     if (process.MainModule.FileName == current.MainModule.FileName)
@@ -78,13 +71,13 @@ namespace ZalneNex.Utility
             if (instance.MainWindowHandle.ToInt32() != 0)
             {
 
-                ShowWindowAsync(instance.MainWindowHandle, WS_SHOWNORMAL);
+                ShowWindowAsync(instance.MainWindowHandle, SW_SHOWNORMAL);
                 SetForegroundWindow(instance.MainWindowHandle);
             }
             else
             {
                 IntPtr hwnd = FindWindow(null, m_strWndName);
-                ShowWindowAsync(hwnd, 1);
+                ShowWindowAsync(hwnd, SW_SHOWNORMAL);
                 SetForegroundWindow(hwnd);
             }
         }
@@ -124,12 +117,12 @@ namespace ZalneNex.Utility
         public static void Show(IntPtr hwnd, FormWindowState state)
         {
             if (state == FormWindowState.Normal)
-                ShowWindowAsync(hwnd, WS_SHOWNORMAL);
+                ShowWindowAsync(hwnd, SW_SHOWNORMAL);
 
             else if (state == FormWindowState.Maximized)
-                ShowWindowAsync(hwnd, WS_MAXIMIZE);
+                ShowWindowAsync(hwnd, SW_MAXIMIZE);
             else
-                ShowWindowAsync(hwnd, WS_MINIMIZE);
+                ShowWindowAsync(hwnd, SW_MINIMIZE);
 
 
             SetForegroundWindow(hwnd);
@@ -142,9 +135,9 @@ namespace ZalneNex.Utility
         /// </summary>
         public static bool IsMutextExist(ref Mutex mutex, string strMutexName)
         {
-            bool bExist;
-            mutex = new Mutex(true, strMutexName, out bExist);
-            if (bExist == false)
+            bool bCreatedNew;
+            mutex = new Mutex(true, strMutexName, out bCreatedNew);
+            if (bCreatedNew == false)
             {
                 return true;
             }
