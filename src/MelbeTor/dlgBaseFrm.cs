@@ -46,7 +46,7 @@ namespace ZalneNex.MelbeTor
             this.ClientSize = new System.Drawing.Size(292, 273);
             this.Name = "dlgBaseFrm";
             this.Text = "dlgBaseFrm";
-            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.dlgTabFrm_KeyDown);
+            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.dlgBaseFrm_KeyDown);
             this.ResumeLayout(false);
 
         }
@@ -67,7 +67,7 @@ namespace ZalneNex.MelbeTor
 
         
 
-        private void dlgTabFrm_KeyDown(object sender, KeyEventArgs e)
+        private void dlgBaseFrm_KeyDown(object sender, KeyEventArgs e)
         {
             if (m_bAutoSenKey)
             {
