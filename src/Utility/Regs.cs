@@ -29,15 +29,15 @@ namespace ZalneNex.Utility
         ///</summary>
         public static bool IsItemExist(string strSubKey, string strName)
         {
-            RegistryKey software = Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + strSubKey);
-            if (software == null)
+            RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + strSubKey);
+            if (key == null)
             {
                 return false;
             }
 
             // Values of non-string kinds, such as DWORD or multi-string, read as null here and
             // count as absent.
-            string strValue = software.GetValue(strName) as string;
+            string strValue = key.GetValue(strName) as string;
             if (strValue == null)
             {
                 return false;
@@ -51,14 +51,14 @@ namespace ZalneNex.Utility
         public static bool ReadItem(string strSubKey, string strName, ref string strValue)
         {
 
-            RegistryKey software = Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + strSubKey);
-            if (software == null)
+            RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + strSubKey);
+            if (key == null)
             {
                 return false;
             }
 
             // strValue is left untouched unless a string value is found.
-            String TmpValue = software.GetValue(strName) as String;
+            String TmpValue = key.GetValue(strName) as String;
             if (TmpValue == null)
             {
 
@@ -76,21 +76,21 @@ namespace ZalneNex.Utility
         public static bool DeleteItem(string strSubKey, string strName)
         {
 
-            RegistryKey software = Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + strSubKey, true);
-            if (software == null)
+            RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + strSubKey, true);
+            if (key == null)
             {
                 return false;
             }
 
             // DeleteValue would throw on a missing name, so absence is reported as false instead.
-            if (software.GetValue(strName) == null)
+            if (key.GetValue(strName) == null)
             {
-                software.Close();
+                key.Close();
                 return false;
             }
 
-            software.DeleteValue(strName);
-            software.Close();
+            key.DeleteValue(strName);
+            key.Close();
 
             return true;
 
@@ -124,13 +124,13 @@ namespace ZalneNex.Utility
         {
 
             // Entries under the machine Run key start for every user at logon.
-            RegistryKey software = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MICROSOFT\\WINDOWS\\CURRENTVERSION\\RUN", true);
-            if (software == null)
+            RegistryKey runKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MICROSOFT\\WINDOWS\\CURRENTVERSION\\RUN", true);
+            if (runKey == null)
             {
                 return;
             }
 
-            software.SetValue(strName, strValue);
+            runKey.SetValue(strName, strValue);
 
         }
         ///<summary>
@@ -139,14 +139,14 @@ namespace ZalneNex.Utility
         public static void DeleteRunItem(string strName)
         {
 
-            RegistryKey software = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MICROSOFT\\WINDOWS\\CURRENTVERSION\\RUN", true);
-            if (software == null)
+            RegistryKey runKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MICROSOFT\\WINDOWS\\CURRENTVERSION\\RUN", true);
+            if (runKey == null)
             {
                 return;
             }
-            if (software.GetValue(strName) != null)
+            if (runKey.GetValue(strName) != null)
             {
-                software.DeleteValue(strName);
+                runKey.DeleteValue(strName);
             }
 
         }
@@ -158,13 +158,13 @@ namespace ZalneNex.Utility
 
             // Returns "" both when the key is missing and when the value is missing or not a
             // string.
-            RegistryKey software = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MICROSOFT\\WINDOWS\\CURRENTVERSION\\RUN");
-            if (software == null)
+            RegistryKey runKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MICROSOFT\\WINDOWS\\CURRENTVERSION\\RUN");
+            if (runKey == null)
             {
                 return "";
             }
 
-            string TmpValue = software.GetValue(strName) as string;
+            string TmpValue = runKey.GetValue(strName) as string;
             if (TmpValue == null)
             {
                 TmpValue = "";
