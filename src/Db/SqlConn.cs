@@ -130,7 +130,7 @@ namespace ZalneNex.Db
         {
             if (IsOpened)
             {
-                SqlDataReader odr = null;
+                SqlDataReader reader = null;
                 SqlCommand cmd = Conn.CreateCommand();
                 SqlTransaction tr = null;
                 try
@@ -142,14 +142,14 @@ namespace ZalneNex.Db
                              "SELECT spid FROM sysprocesses,sysdatabases " +
                              "WHERE sysprocesses.dbid=sysdatabases.dbid AND sysdatabases.Name='{0}'", SqlLiteral(m_strDbName));
                     //KILL all spid in this database
-                    odr = cmd.ExecuteReader();
-                    while (odr.Read())
+                    reader = cmd.ExecuteReader();
+                    while (reader.Read())
                     {
                         // spid is read as a 16-bit value, so the column must be smallint as in
                         // sysprocesses.
-                        alSPID.Add(odr.GetInt16(0));
+                        alSPID.Add(reader.GetInt16(0));
                     }
-                    odr.Close();
+                    reader.Close();
                     foreach (short aSPID in alSPID)
                     {
                         cmd.CommandText = "KILL " + aSPID;
@@ -180,7 +180,7 @@ namespace ZalneNex.Db
                 }
                 finally
                 {
-                    if (odr != null) odr.Close();
+                    if (reader != null) reader.Close();
                 }
             }
             return false;
@@ -192,7 +192,7 @@ namespace ZalneNex.Db
         /// <returns></returns>
         public bool KillRemoteConn()
         {
-            SqlDataReader odr = null;
+            SqlDataReader reader = null;
             try
             {
                 Dictionary<short, string> dicSPID = new Dictionary<short, string>();
@@ -206,16 +206,16 @@ namespace ZalneNex.Db
                     cmd.CommandText = "use master " +
                         "SELECT spid,net_library FROM sysprocesses,sysdatabases " +
                         "WHERE sysprocesses.dbid=sysdatabases.dbid AND sysdatabases.Name='" + SqlLiteral(m_strDbName) + "'";
-                    odr = cmd.ExecuteReader();
-                    while (odr.Read())
+                    reader = cmd.ExecuteReader();
+                    while (reader.Read())
                     {
-                        short spid = odr.GetInt16(0);
-                        string net_lib = odr.GetString(1).ToLower();
+                        short spid = reader.GetInt16(0);
+                        string net_lib = reader.GetString(1).ToLower();
                         // A session running a parallel query has one row per worker, so its spid
                         // can come more than once.
                         dicSPID[spid] = net_lib;
                     }
-                    odr.Close();
+                    reader.Close();
                     Console.WriteLine(dicSPID.Count);
 
                     foreach (KeyValuePair<short, string> kvp in dicSPID)
@@ -236,7 +236,7 @@ namespace ZalneNex.Db
             }
             finally
             {
-                if (odr != null) odr.Close();
+                if (reader != null) reader.Close();
             }
 
             return false;
