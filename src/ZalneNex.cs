@@ -107,7 +107,7 @@ namespace ZalneNex
                 {
                    
                     returnValue = site.DesignMode;
-                    if (returnValue == true)
+                    if (returnValue)
                     {
                         break;
                     }

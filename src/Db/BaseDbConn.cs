@@ -102,7 +102,7 @@ namespace ZalneNex.Db
                     // other type raises, is caught, and the method reports false.
                     int iCount = (int)cmd.ExecuteScalar();
                     cmd.Dispose();
-                    return iCount == 0 ? false : true;
+                    return iCount != 0;
                 }
             }
             catch (Exception e)
@@ -126,8 +126,7 @@ namespace ZalneNex.Db
                 dr = cmd.ExecuteReader();
                 if (dr.Read())
                 {
-                    object obj = new object();
-                    obj = dr.GetValue(0);
+                    object obj = dr.GetValue(0);
                     dr.Close();
                     // An empty table gives DBNull from MAX, which is reported as -1 just like an
                     // error; a field of a type other than int also ends in -1 through the failed
@@ -227,7 +226,7 @@ namespace ZalneNex.Db
                 cmd.Parameters.Add(new OleDbParameter("@[key]", key ?? ""));
                 int iCount = (int)cmd.ExecuteScalar();
                 cmd.Dispose();
-                return iCount == 0 ? false : true;
+                return iCount != 0;
             }
             catch (Exception e)
             {
@@ -252,7 +251,7 @@ namespace ZalneNex.Db
                 }
                 // True only when a non-empty string was found; otherwise value keeps what the
                 // caller passed in.
-                return string.IsNullOrEmpty(s) ? false : true;
+                return !string.IsNullOrEmpty(s);
             }
             catch (Exception e)
             {

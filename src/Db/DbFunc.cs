@@ -69,8 +69,8 @@ namespace ZalneNex.Db
         }
         public static Decimal GetDbDecimal(object obj)
         {
-            decimal ret = (decimal)0.0;
-            if (!(obj.GetType() == typeof(System.DBNull)))
+            decimal ret = 0;
+            if (obj.GetType() != typeof(System.DBNull))
             {
                 ret = (decimal)obj;
             }

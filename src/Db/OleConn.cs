@@ -242,7 +242,7 @@ namespace ZalneNex.Db
 					{
 						// GetInt16 assumes spid is a smallint column; a different column type
 						// throws an InvalidCastException, which is not caught here.
-						arrSpid.Add(Convert.ToInt16(reader.GetInt16(0)));
+						arrSpid.Add(reader.GetInt16(0));
 					}
 					// The reader must be closed before the same command and connection run KILL
 					// statements.

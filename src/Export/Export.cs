@@ -27,8 +27,7 @@ namespace ZalneNex.Export
             if (sfd.ShowDialog() != DialogResult.OK)
                 return false;
 
-            Stream myStream;
-            myStream = sfd.OpenFile();
+            Stream myStream = sfd.OpenFile();
             // Code page 0 is the system default ANSI encoding, and characters it cannot represent
             // are replaced.
             StreamWriter sw = new StreamWriter(myStream, System.Text.Encoding.GetEncoding(0));

@@ -55,7 +55,7 @@ namespace ZalneNex.MelbeTor
 
             IMsgClient client = fClient as IMsgClient;
             // Debug.Assert is compiled only into Debug builds; fClient must implement IMsgClient.
-            Debug.Assert(!(client == null));
+            Debug.Assert(client != null);
             // With no server yet, the client is neither subscribed nor given a close handler. A
             // later SetServer reaches it only if it is an MDI child.
             if (m_server == null)

@@ -22,16 +22,11 @@ namespace ZalneNex.Utility
                 {
                     cpuInfo = mo.Properties["ProcessorId"].Value.ToString();
                 }
-                moc = null;
-                mc = null;
                 return cpuInfo;
             }
             catch
             {
                 return "";
-            }
-            finally
-            {
             }
         }
 
@@ -41,30 +36,24 @@ namespace ZalneNex.Utility
             try
             {
                 string mac = "";
-                ManagementClass mc;
-                mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
+                ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
                 ManagementObjectCollection moc2 = mc.GetInstances();
                 // Takes the MAC of the first adapter with IP enabled; none enabled gives an empty
                 // string.
                 foreach (ManagementObject mo in moc2)
                 {
-                    if ((bool)mo["IPEnabled"] == true)
+                    if ((bool)mo["IPEnabled"])
                     {
                         mac = mo["MacAddress"].ToString();
                         break;
                     }
                 }
-                moc2 = null;
-                mc = null;
 
                 return mac;
             }
             catch
             {
                 return "";
-            }
-            finally
-            {
             }
         }
     }

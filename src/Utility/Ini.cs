@@ -70,7 +70,7 @@ namespace ZalneNex.Utility
         {
             // Longer values are cut to 254 characters; the returned length is ignored.
             StringBuilder temp = new StringBuilder(255);
-            int i = GetPrivateProfileString(Section, Key, "", temp, 255, path);
+            GetPrivateProfileString(Section, Key, "", temp, 255, path);
             return temp.ToString();
 
         }
