@@ -317,8 +317,8 @@ namespace ZalneNex.Db
             }
             return false;
         }
+        #endregion
     }
-    #endregion
 
 
 

@@ -15,7 +15,7 @@ namespace ZalneNex.Utility
         private static extern int WritePrivateProfileString(string section, string key, string val, string filePath);
 
         [DllImport("kernel32")]
-        private static extern int GetPrivateProfileInt(string section, string key, int defult, string filePath);
+        private static extern int GetPrivateProfileInt(string section, string key, int def, string filePath);
 
         [DllImport("kernel32")]
         private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
